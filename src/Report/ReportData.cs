@@ -167,3 +167,26 @@ public sealed class ReportData
     private static double Round2(double v) => Math.Round(v, 2);
     private static double Round3(double v) => Math.Round(v, 3);
 }
+
+/* Report rows: positional, in the order ReportData passes them; CsvWriter and the page's script
+   read them by these names. */
+public sealed record SummaryRow(
+    string Server, string Share, long TotalFiles, double TotalGB,
+    double Older1YWriteGB, double Older3YWriteGB, double Older5YWriteGB, double Older3YAccessGB,
+    double ColdRatio3YWritePct, double ColdRatio3YAccessPct, double WriteAccessGap3YGB,
+    double ScanSec, string? Error);
+
+public sealed record ByServerRow(
+    string Server, int ShareCount, long TotalFiles, double TotalGB,
+    double Cold3YWriteGB, double Cold3YAccessGB, double ColdRatioWritePct, double ColdRatioAccessPct);
+
+public sealed record ExtensionRow(
+    string Extension, long Count, double SizeGB, double Cold3YWriteGB, double Cold3YAccessGB,
+    string ReadHeavy, long SizeBytes);
+
+public sealed record TopFileRow(
+    string Path, double SizeGB, long SizeBytes, string LastWriteTime, string LastAccessTime);
+
+public sealed record ReadHeavyRow(
+    string Extension, long Count, double TotalGB, double Cold3YWriteGB, double Cold3YAccessGB,
+    double GapGB, string ReviewFlag, long GapBytes);

@@ -72,3 +72,17 @@ public sealed class ShareScanResult
     public double DurationSec;
     public string? Error;
 }
+
+/// <summary>
+/// One share to scan: Unc is \\server\share, Root the local folder the engine walks (the UNC
+/// path itself on Windows, a mount point elsewhere). Lists show it by its UNC path.
+/// </summary>
+public sealed record ShareTarget(string Server, string Share, string Unc, string Root)
+{
+    public override string ToString() => Unc;
+}
+
+/// <summary>
+/// One of the largest files of a share, with its local timestamps.
+/// </summary>
+public sealed record TopFileEntry(string Path, long Size, DateTime LastWriteTime, DateTime LastAccessTime);
