@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.Unicode;
 
 namespace QuadeNia.App.Report;
 
@@ -186,7 +187,7 @@ const I18N = {
 
 let charts = {};
 function fmtGB(n,lang){return (n||0).toLocaleString(lang==="fr"?"fr-FR":"en-US",{maximumFractionDigits:2});}
-function fmtSize(gb,lang){const loc=lang==="fr"?"fr-FR":"en-US";gb=gb||0;if(gb>=1000)return (gb/1000).toLocaleString(loc,{maximumFractionDigits:2})+" TB";if(gb>=1)return gb.toLocaleString(loc,{maximumFractionDigits:2})+" GB";if(gb>=0.001)return (gb*1000).toLocaleString(loc,{maximumFractionDigits:0})+" MB";return (gb*1024*1024).toFixed(0)+" KB";}
+function fmtSize(gb,lang){const loc=lang==="fr"?"fr-FR":"en-US";gb=gb||0;if(gb>=1024)return (gb/1024).toLocaleString(loc,{maximumFractionDigits:2})+" TB";if(gb>=1)return gb.toLocaleString(loc,{maximumFractionDigits:2})+" GB";if(gb>=0.001)return (gb*1024).toLocaleString(loc,{maximumFractionDigits:0})+" MB";return (gb*1024*1024).toFixed(0)+" KB";}
 function escapeHtml(s){if(s==null)return "";return String(s).replace(/[&<>"]/g,c=>({"&":"&amp;","<":"&lt;",">":"&gt;",'"':"&quot;"})[c]);}
 function fmtDate(s){if(!s)return "";return String(s).substring(0,19).replace("T"," ");}
 
@@ -358,7 +359,9 @@ render("fr");
 
         string json = JsonSerializer.Serialize(payload, new JsonSerializerOptions
         {
-            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
+            // Non-ASCII stays readable, but < > & ' are escaped, so a "</script>" in a path or
+            // name cannot close the inline script.
+            Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
         });
 
         // The JSON replaces the __DATA__ token in `const DATA = __DATA__;`, so it becomes a

@@ -235,6 +235,8 @@ internal static class ScanEngine
             try { enumerator = Directory.EnumerateFiles(dir).GetEnumerator(); } catch { enumerator = null; }
             if (enumerator is not null)
             {
+                // Disposed when the listing ends, fails, is cancelled or the walk is abandoned.
+                using var listing = enumerator;
                 while (true)
                 {
                     string f;

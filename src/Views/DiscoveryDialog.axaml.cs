@@ -97,7 +97,8 @@ public partial class DiscoveryDialog : Window
         });
 
         DiscoverButton.IsEnabled = true;
-        StatusText.Text = $"{_found.Count} partage(s) trouvé(s).";
+        // Posted behind the shares the discovery posted, so the count includes them.
+        Dispatcher.UIThread.Post(() => StatusText.Text = $"{_found.Count} partage(s) trouvé(s).");
     }
 
     private void Log(string line)

@@ -35,13 +35,18 @@ public class ReportTests
     }
 
     [Fact]
-    public void Csv_files_quote_awkward_paths_keep_a_decimal_point_and_skip_an_empty_read_heavy_file()
+    public void Awkward_names_are_quoted_in_csv_files_and_stay_inside_the_report_script()
     {
         string root = AgedFiles.Folder();
         AgedFiles.Add(root, "a,\"b\".bin", 10, DateTime.Now, DateTime.Now);
         var results = ScanEngine.ScanAll([new("fs01", "x", @"\\fs01\x", root)], 1, null, null, CancellationToken.None);
         results.Add(Result("fs02", "y", GiB + GiB / 2));
+        results.Add(Result("fs03", "</script><b>", 0));
         string basePath = Path.Combine(root, "Audit");
+
+        // The share name must not close the page's data script.
+        HtmlReport.Write(basePath + ".html", new ReportData(results, ""));
+        Assert.DoesNotContain("</script><b>", File.ReadAllText(basePath + ".html"));
 
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
