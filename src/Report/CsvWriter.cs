@@ -59,9 +59,9 @@ public static class CsvWriter
             Enumerable.Range(0, 8).Select(i => new[] {
                 ReportData.BucketLabelsFr[i],
                 N(d.BucketCountW[i]),
-                N(Math.Round(d.BucketBytesW[i]/1_073_741_824.0, 2)), N(d.BucketBytesW[i]),
+                N(Math.Round(d.BucketBytesW[i]/ReportData.GiB, 2)), N(d.BucketBytesW[i]),
                 N(d.BucketCountA[i]),
-                N(Math.Round(d.BucketBytesA[i]/1_073_741_824.0, 2)), N(d.BucketBytesA[i]),
+                N(Math.Round(d.BucketBytesA[i]/ReportData.GiB, 2)), N(d.BucketBytesA[i]),
             })));
 
         // The ReadHeavy file is written only when there are rows, so the returned list holds

@@ -345,8 +345,8 @@ render("fr");
             ageBuckets = new
             {
                 slugs = ReportData.BucketSlugs,   // slugs i18n -> libellés FR/EN côté JS
-                writeGB = d.BucketBytesW.Select(b => System.Math.Round(b / 1073741824.0, 2)).ToArray(),
-                accessGB = d.BucketBytesA.Select(b => System.Math.Round(b / 1073741824.0, 2)).ToArray(),
+                writeGB = d.BucketBytesW.Select(b => Math.Round(b / ReportData.GiB, 2)).ToArray(),
+                accessGB = d.BucketBytesA.Select(b => Math.Round(b / ReportData.GiB, 2)).ToArray(),
                 writeCount = d.BucketCountW,
                 accessCount = d.BucketCountA
             },

@@ -162,7 +162,7 @@ public sealed class ReportData
     /// <summary>
     /// Binary gigabytes: every "GB" figure divides bytes by 1,073,741,824.
     /// </summary>
-    private const double GiB = 1024.0 * 1024.0 * 1024.0;
+    internal const double GiB = 1024.0 * 1024.0 * 1024.0;
     private static double Round1(double v) => Math.Round(v, 1);
     private static double Round2(double v) => Math.Round(v, 2);
     private static double Round3(double v) => Math.Round(v, 3);
