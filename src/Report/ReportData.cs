@@ -91,16 +91,16 @@ public sealed class ReportData
                 e.BytesColdW3Y += kv.Value.BytesColdW3Y; e.BytesColdA3Y += kv.Value.BytesColdA3Y;
             }
 
-        long writeReduced = 0;
+        long readHeavyColdBytes = 0;
         foreach (var kv in extAll)
-            if (ReadHeavyExts.Contains(kv.Key)) writeReduced += Math.Min(kv.Value.BytesColdA3Y, kv.Value.BytesColdW3Y);
+            if (ReadHeavyExts.Contains(kv.Key)) readHeavyColdBytes += Math.Min(kv.Value.BytesColdA3Y, kv.Value.BytesColdW3Y);
 
         double rawOld = TotalBytes > 0 ? TotalColdA / (double)TotalBytes : 0;
-        double realOld = TotalBytes > 0 ? writeReduced / (double)TotalBytes : 0;
-        ReadHeavyHaircutPct = Round1(realOld * 100);
+        double readHeavyShare = TotalBytes > 0 ? readHeavyColdBytes / (double)TotalBytes : 0;
+        ReadHeavyHaircutPct = Round1(readHeavyShare * 100);
         // Suggested share is cold-by-access minus read-heavy bytes, clamped to 0..0.95, e.g. 40%
         // raw minus 12% read-heavy gives 28.
-        double adj = rawOld - realOld;
+        double adj = rawOld - readHeavyShare;
         if (adj < 0) adj = 0;
         if (adj > 0.95) adj = 0.95;
         SuggestedTieringPct = (int)Math.Round(adj * 100);
