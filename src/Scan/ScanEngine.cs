@@ -92,8 +92,8 @@ internal static class ScanEngine
         DateTime[] bucketCuts = new DateTime[BucketEdgeDays.Length];
         // A cut is now minus the edge in days. With edge 30, a file written 29 days ago is not
         // older than its cut and lands in bucket 0.
-        for (int spot = 0; spot < bucketCuts.Length; spot++)
-            bucketCuts[spot] = now.AddDays(-BucketEdgeDays[spot]);
+        for (int i = 0; i < bucketCuts.Length; i++)
+            bucketCuts[i] = now.AddDays(-BucketEdgeDays[i]);
 
         var r = new ShareScanResult
         {
@@ -232,7 +232,7 @@ internal static class ScanEngine
             IEnumerator<string>? enumerator = null;
             // Unreadable directories yield no files, but their subdirectories are still attempted
             // below.
-            try { enumerator = Directory.EnumerateFiles(dir).GetEnumerator(); } catch { enumerator = null; }
+            try { enumerator = Directory.EnumerateFiles(dir).GetEnumerator(); } catch { }
             if (enumerator is not null)
             {
                 // Disposed when the listing ends, fails, is cancelled or the walk is abandoned.
