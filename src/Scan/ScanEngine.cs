@@ -67,7 +67,7 @@ internal static class ScanEngine
                 if (r.Error is not null)
                     log?.Invoke($"  [FAIL] {r.Server}\\{r.Share} — {r.Error}");
                 else
-                    log?.Invoke($"  [OK]   {r.Server}\\{r.Share} — {r.TotalFiles:N0} fichiers, {r.TotalBytes / 1_073_741_824.0:N2} Go, {r.DurationSec:N1}s");
+                    log?.Invoke($"  [OK]   {r.Server}\\{r.Share} — {r.TotalFiles:N0} fichiers, {r.TotalBytes / Report.ReportData.GiB:N2} Go, {r.DurationSec:N1}s");
                 onProgress?.Invoke(new Progress(n, total, r));
             });
         }
